@@ -186,7 +186,8 @@ namespace soutez_521
         /// <param name="e">The <see cref="RoutedEventArgs"/> instance containing the event data.</param>
         private void playButton_Click(object sender, RoutedEventArgs e)
         {
-            PlayWindow playWindow = new PlayWindow(this.filePath.Text, this.time);
+            // Whenever "no limit" is selected, the game gets new DateTime(0) whatever the box holds.
+            PlayWindow playWindow = new PlayWindow(this.filePath.Text, this.useTime.IsChecked.Value ? this.time : new DateTime(0));
             // Show the play window before closing this one. Under WPF's default shutdown mode,
             // closing the only open window first would end the application.
             playWindow.Show();

@@ -8,6 +8,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
+using System.Windows.Threading;
 using System.IO;
 using System.Diagnostics;
 
@@ -82,6 +83,17 @@ namespace soutez_521
         private string filePath;
 
         /// <summary>
+        /// The remaining time, of which only minutes and seconds count. new DateTime(0) stands for
+        /// "no time limit".
+        /// </summary>
+        private DateTime time;
+
+        /// <summary>
+        /// Counts the remaining time down once a second. It runs only with a time limit.
+        /// </summary>
+        private DispatcherTimer timer;
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="PlayWindow"/> class.
         /// </summary>
         /// <param name="filePath">The file path.</param>
@@ -91,6 +103,7 @@ namespace soutez_521
             this.InitializeComponent();
 
             this.filePath = filePath;
+            this.time = time;
 
             this.Loaded += this.PlayWindow_Loaded;
         }
@@ -185,6 +198,45 @@ namespace soutez_521
                         Debug.WriteLine((this.rectangles[i, j].Fill as SolidColorBrush).Color.ToString() + " " + this.IntToColor(this.gameBuffer[i, j]).ToString());
                     }
                 }
+            }
+
+            // With a time limit the countdown starts once the board is shown. Without one no timer
+            // runs and timeBlock stays empty.
+            if (this.time != new DateTime(0))
+            {
+                this.timer = new DispatcherTimer();
+                this.timer.Interval = TimeSpan.FromSeconds(1);
+                this.timer.Tick += this.Timer_Tick;
+                this.timer.Start();
+                this.ShowTime();
+            }
+        }
+
+        /// <summary>
+        /// Handles the Tick event of the timer.
+        /// It takes one second off the remaining time.
+        /// </summary>
+        /// <param name="sender">The source of the event.</param>
+        /// <param name="e">The <see cref="EventArgs"/> instance containing the event data.</param>
+        private void Timer_Tick(object sender, EventArgs e)
+        {
+            this.time = this.time.AddSeconds(-1);
+            this.ShowTime();
+        }
+
+        /// <summary>
+        /// Shows the remaining time as mm:ss. At 00:00 it stops the timer and ends the game.
+        /// </summary>
+        private void ShowTime()
+        {
+            this.timeBlock.Text = this.time.ToString(@"mm\:ss");
+
+            // Disabling the board stops every later click, also after Rect_MouseLeftButtonDown
+            // clears disableCursor. A move still animating finishes and is scored.
+            if (this.time.Minute == 0 && this.time.Second == 0)
+            {
+                this.timer.Stop();
+                this.canvas.IsEnabled = false;
             }
         }
 
