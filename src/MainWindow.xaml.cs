@@ -112,14 +112,15 @@ namespace soutez_521
                 if (int.TryParse(l[0], out tmp1) && int.TryParse(l[1], out tmp2) && l[0] != string.Empty && l[1] != string.Empty && tmp1 >= 0 && tmp1 < 60 && tmp2 >= 0 && tmp2 < 60)
                 {
                     ok = true;
-                    this.time = new DateTime(2000, 1, 1, 0, tmp1, tmp2);
+                    if (this.useTime.IsChecked.Value)
+                        this.time = new DateTime(2000, 1, 1, 0, tmp1, tmp2);
                 }
                 else
                     ok = false;
             }
 
-            // While "no limit" is selected the text is still parsed, but timeOk stays true.
-            // Choosing the time option checks the text again.
+            // While "no limit" is selected the text is still parsed, but time stays new DateTime(0)
+            // and timeOk stays true. Choosing the time option checks the text again.
             if (this.useTime.IsChecked.Value)
             {
                 this.timeOk = ok;
@@ -186,8 +187,7 @@ namespace soutez_521
         /// <param name="e">The <see cref="RoutedEventArgs"/> instance containing the event data.</param>
         private void playButton_Click(object sender, RoutedEventArgs e)
         {
-            // Whenever "no limit" is selected, the game gets new DateTime(0) whatever the box holds.
-            PlayWindow playWindow = new PlayWindow(this.filePath.Text, this.useTime.IsChecked.Value ? this.time : new DateTime(0));
+            PlayWindow playWindow = new PlayWindow(this.filePath.Text, this.time);
             // Show the play window before closing this one. Under WPF's default shutdown mode,
             // closing the only open window first would end the application.
             playWindow.Show();
