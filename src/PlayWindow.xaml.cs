@@ -628,9 +628,10 @@ namespace soutez_521
         /// <param name="combos">The combos.</param>
         private async Task PerformCombos(IEnumerable<Combo> combos)
         {
-            // Combos run in list order, and every step waits 500 ms, so a cascade lasts several
-            // seconds. Buffer and brushes are updated together at each step.
-            foreach (var c in combos)
+            // Combos run from the top line down, a row before a column ending on the same row, so
+            // that no earlier drop moves a later line. Every step waits 500 ms, so a cascade lasts
+            // several seconds. Buffer and brushes are updated together at each step.
+            foreach (var c in combos.OrderBy(o => o.X2).ThenBy(o => o.Orientation))
             {
                 if (c.Orientation == Orientation.Horizontal)
                 {
@@ -679,9 +680,13 @@ namespace soutez_521
                 }
                 else
                 {
-                    for (int i2 = 0; i2 < c.X2; i2++)
+                    // Each row already cleared across this column took one of its cells and
+                    // dropped the cells above it by one. One pass per remaining cell shifts the
+                    // column down from the line's bottom, bottom-up, so the jewels above fall.
+                    int x1 = c.X1 + combos.Count(h => h.Orientation == Orientation.Horizontal && h.X1 >= c.X1 && h.X1 <= c.X2 && c.Y1 >= h.Y1 && c.Y1 <= h.Y2);
+                    for (int i2 = 0; i2 <= c.X2 - x1; i2++)
                     {
-                        for (int i = 0; i < c.X2 - i2; i++)
+                        for (int i = c.X2 - 1; i >= 0; i--)
                         {
                             this.rectangles[i, c.Y1].Stroke = new SolidColorBrush(Colors.Pink);
                             this.rectangles[i + 1, c.Y1].Stroke = new SolidColorBrush(Colors.Pink);
