@@ -58,8 +58,7 @@ namespace soutez_521
                     // characters that parse as an int. A file with fewer than eight lines fails.
                     for (int i = 0; i < 8; i++)
                     {
-                        int tmp2;
-                        if (i >= lines.Length || lines[i].Length != 8 || !int.TryParse(lines[i], out tmp2))
+                        if (i >= lines.Length || lines[i].Length != 8 || !int.TryParse(lines[i], out _))
                             ok = false;
                     }
 
@@ -69,8 +68,7 @@ namespace soutez_521
                     {
                         if (lines[i] != string.Empty)
                         {
-                            long tmp1;
-                            if (!long.TryParse(lines[i], out tmp1))
+                            if (!long.TryParse(lines[i], out _))
                                 ok = false;
                         }
                     }
@@ -105,15 +103,15 @@ namespace soutez_521
             }
             else
             {
-                int tmp1, tmp2;
-                var l = line.Split(':');
+                int minutes, seconds;
+                var parts = line.Split(':');
                 // Both parts must be present and lie in 0–59. For example, "5:30" gives 5 minutes
                 // 30 seconds, while "60:00" and ":30" are rejected.
-                if (int.TryParse(l[0], out tmp1) && int.TryParse(l[1], out tmp2) && l[0] != string.Empty && l[1] != string.Empty && tmp1 >= 0 && tmp1 < 60 && tmp2 >= 0 && tmp2 < 60)
+                if (int.TryParse(parts[0], out minutes) && int.TryParse(parts[1], out seconds) && parts[0] != string.Empty && parts[1] != string.Empty && minutes >= 0 && minutes < 60 && seconds >= 0 && seconds < 60)
                 {
                     ok = true;
                     if (this.useTime.IsChecked.Value)
-                        this.time = new DateTime(2000, 1, 1, 0, tmp1, tmp2);
+                        this.time = new DateTime(2000, 1, 1, 0, minutes, seconds);
                 }
                 else
                     ok = false;
@@ -164,12 +162,12 @@ namespace soutez_521
             }
             else
             {
-                int tmp1, tmp2;
-                var l = line.Split(':');
-                if (int.TryParse(l[0], out tmp1) && int.TryParse(l[1], out tmp2) && l[0] != string.Empty && l[1] != string.Empty && tmp1 >= 0 && tmp1 < 60 && tmp2 >= 0 && tmp2 < 60)
+                int minutes, seconds;
+                var parts = line.Split(':');
+                if (int.TryParse(parts[0], out minutes) && int.TryParse(parts[1], out seconds) && parts[0] != string.Empty && parts[1] != string.Empty && minutes >= 0 && minutes < 60 && seconds >= 0 && seconds < 60)
                 {
                     ok = true;
-                    this.time = new DateTime(2000, 1, 1, 0, tmp1, tmp2);
+                    this.time = new DateTime(2000, 1, 1, 0, minutes, seconds);
                 }
                 else
                     ok = false;
