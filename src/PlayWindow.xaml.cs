@@ -403,7 +403,7 @@ namespace soutez_521
             // column is Vertical (X1..X2, Y1 = Y2). A run along one row is Horizontal (Y1..Y2, X1
             // = X2). Combo compares by field values, so Distinct drops duplicates, e.g. when the
             // two swapped jewels are equal and share a line.
-            List<Combo> combos = new List<Combo> { };
+            List<Combo> combos = new List<Combo>();
 
             int counter = 1;
             int startX = x1;
@@ -784,7 +784,7 @@ namespace soutez_521
                 }
             }
 
-            return combos.Distinct().AsEnumerable();
+            return combos.Distinct();
         }
 
         /// <summary>
